@@ -38,9 +38,37 @@ namespace TELNERIO.MQTT.Logic
         public async Task SetClient()
         {
 
-            // The handlers are attached only after Connect returns, so the first connected event
-            // can arrive before its handler exists.
             await Connect();
+
+        }
+
+        public async Task Connect()
+        {
+            if (_options == null)
+            {
+                LogHelper.WriteLog("_options 为null", LogType.ERROR);
+                return;
+            }
+
+
+            // Any existing client is disconnected and discarded, so every call builds a new client
+            // and attaches the handlers to it before connecting.
+            if (_client != null)
+            {
+                await _client.DisconnectAsync();
+                _client = null;
+            }
+
+
+            if (_client == null)
+            {
+
+                var factory = new MqttFactory();
+                _client = factory.CreateMqttClient();
+
+
+
+            }
 
             //监听是否与MQTT 服务端断开
             _client.UseDisconnectedHandler(async e =>
@@ -74,36 +102,6 @@ namespace TELNERIO.MQTT.Logic
 
                 MQTTActions.SendServerIsconnect(true);
             });
-
-        }
-
-        public async Task Connect()
-        {
-            if (_options == null)
-            {
-                LogHelper.WriteLog("_options 为null", LogType.ERROR);
-                return;
-            }
-
-
-            // Any existing client is disconnected and discarded, so every call builds a new client
-            // without the earlier handlers.
-            if (_client != null)
-            {
-                await _client.DisconnectAsync();
-                _client = null;
-            }
-
-
-            if (_client == null)
-            {
-
-                var factory = new MqttFactory();
-                _client = factory.CreateMqttClient();
-
-
-
-            }
 
             // Exceptions from ConnectAsync propagate to the caller.
             await _client.ConnectAsync(_options, CancellationToken.None); // Since 3.0.5 with CancellationToken

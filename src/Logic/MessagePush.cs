@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using TELNERIO.Domain;
 using TELNERIO.Domain.Event;
 using TELNERIO.Domain.Helpers;
-using TELNERIO.Domain.Jobs;
 using TELNERIO.Domain.Net;
 using TELNERIO.MQTT.Helpers;
 using TELNERIO.MQTT.Model.MQTT;
