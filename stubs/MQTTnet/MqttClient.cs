@@ -16,14 +16,6 @@ namespace MQTTnet.Client
 
     public class MqttClientDisconnectedEventArgs
     {
-        public MqttClientDisconnectedEventArgs(bool clientWasConnected, Exception exception)
-        {
-            ClientWasConnected = clientWasConnected;
-            Exception = exception;
-        }
-
-        public bool ClientWasConnected { get; }
-        public Exception Exception { get; }
     }
 
     public interface IMqttClient
@@ -61,7 +53,7 @@ namespace MQTTnet.Client
                 var handler = m_disconnectedHandler;
                 if (handler != null)
                 {
-                    Task.Run(() => handler(new MqttClientDisconnectedEventArgs(e.ClientWasConnected, e.Exception)));
+                    Task.Run(() => handler(new MqttClientDisconnectedEventArgs()));
                 }
                 return Task.CompletedTask;
             };
