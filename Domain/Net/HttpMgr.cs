@@ -61,13 +61,9 @@ namespace TELNERIO.Domain.Net
                 {
                     using (HttpResponseMessage response = await m_client.SendAsync(request()))
                     {
-                        int statusCode = (int)response.StatusCode;
-                        if (!response.IsSuccessStatusCode)
-                        {
-                            throw new HttpRequestException($"HTTP {statusCode} {response.ReasonPhrase}", null, response.StatusCode);
-                        }
+                        response.EnsureSuccessStatusCode();
                         JObject reply = JObject.Parse(await response.Content.ReadAsStringAsync());
-                        reply["statusCode"] = statusCode;
+                        reply["statusCode"] = (int)response.StatusCode;
                         data = reply.ToObject(dataType);
                     }
                 }
