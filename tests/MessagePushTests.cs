@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using MQTTnet.Protocol;
+using TELNERIO.Domain.Event;
 using TELNERIO.Domain.Net;
 using TELNERIO.MQTT.Helpers;
 using TELNERIO.MQTT.Logic;
@@ -115,7 +116,7 @@ namespace TELNERIO.MQTT.Tests
         }
 
         [Fact]
-        public async Task Subscribe_with_neither_OpenId_nor_regData_reports_and_returns_the_error()
+        public async Task Subscribe_without_regData_reports_and_returns_the_error()
         {
             await SdkFixture.Disconnect();
             SdkFixture.NewPhone();
@@ -123,6 +124,36 @@ namespace TELNERIO.MQTT.Tests
             string result = await Push.Subscribe("t/none");
             Assert.NotEmpty(result);
             Assert.Equal((0, result), await error);
+
+            // with an OpenId stored
+            OpenIdHelper.WriteOpenId("stored");
+            error = SdkFixture.NetError();
+            result = await Push.Subscribe("t/none");
+            Assert.NotEmpty(result);
+            Assert.Equal((0, result), await error);
+        }
+
+        [Fact]
+        public async Task Refused_broker_connect_ends_the_reply_callback()
+        {
+            await SdkFixture.Disconnect();
+            SdkFixture.NewPhone();
+            var callbackDone = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            // runs after the SDK's own callback has returned
+            Action<object> after = _ => callbackDone.TrySetResult();
+            EventMgr.AddListener(NetData.MQTT_Register._ID, after);
+            NetConfig.mqttDecryptAppsecret = "wrong secret";
+            try
+            {
+                await Push.Subscribe("t/refused", m_sdk.Reg());
+                await callbackDone.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                Assert.False(Push.m_MQTTClient._client.IsConnected);
+            }
+            finally
+            {
+                NetConfig.mqttDecryptAppsecret = m_sdk.Settings.MqttSecret;
+                EventMgr.RemoveListener(NetData.MQTT_Register._ID, after);
+            }
         }
 
         [Fact]

@@ -114,8 +114,13 @@ namespace TELNERIO.MQTT.Logic
             }
             else
             {
-                // This branch reads regData.appId, so the caller must pass regData even when an
-                // identifier is already stored.
+                // This branch reads regData.appId, so without regData the host gets the same error
+                // as the register branch.
+                if (regData == null)
+                {
+                    MQTTActions.SendNetError(0, "客户端注册时没有获取到关键信息");
+                    return "客户端注册时没有获取到关键信息";
+                }
                 string signTextAgain = $"appId={regData.appId}&net={0.ToString()}&openId={tempOpendId}&timestamp={DateTimeHelper.GetMillitSecTimeStamp()}";
                 var signTextAgainSign = HmacSHAHelper.HMACSHA1TextToString(signTextAgain, NetConfig.appsecret);
                 signTextAgain = $"{signTextAgain}&sign={signTextAgainSign}";
@@ -168,11 +173,11 @@ namespace TELNERIO.MQTT.Logic
                 HttpMgr.SendPost(NetData.MQTT_PushRegisterConfig._ID, NetData.MQTT_PushRegisterConfig._URL, dic);
                 m_openId = openId;
                 // Not awaited; the loop below polls IsConnected in its place.
-                MQTTConnet(_tempData.v4server);
+                Task connect = MQTTConnet(_tempData.v4server);
                
-                // The loop only ends on connection or when a newer callback takes over; if the
-                // connect fails, the client stays unconnected and this thread keeps sleeping.
-                while (m_MQTTClient != null && m_MQTTClient._client != null && !m_MQTTClient._client.IsConnected)
+                // The loop ends on connection, when the connect has failed, or when a newer
+                // callback takes over.
+                while (m_MQTTClient != null && m_MQTTClient._client != null && !m_MQTTClient._client.IsConnected && !connect.IsCompleted)
                 {
                     // Superseded by a newer attempt, this ticket is removed and the wait stops.
                     if (tempIndex != m_connectList.Max())
@@ -240,11 +245,11 @@ namespace TELNERIO.MQTT.Logic
                 }
 
                 // Uses m_openId, which Subscribe set before sending the request, as the client id.
-                MQTTConnet(_tempData.v4server);
+                Task connect = MQTTConnet(_tempData.v4server);
 
 
 
-                while (m_MQTTClient != null && m_MQTTClient._client != null && !m_MQTTClient._client.IsConnected)
+                while (m_MQTTClient != null && m_MQTTClient._client != null && !m_MQTTClient._client.IsConnected && !connect.IsCompleted)
                 {
                     if (tempIndex != m_connectList.Max())
                     {
@@ -300,16 +305,18 @@ namespace TELNERIO.MQTT.Logic
                 var password = XXTeaHelper.Decrypt(v4Server.password, TELNERIO.Domain.Net.NetConfig.mqttDecryptAppsecret);
                 model.Password = password;
                 // Any previous connection is closed before the client is replaced, so two clients
-                // never hold the same client id.
+                // never hold the same client id; its disconnect is not told to the host, which
+                // hears of the new client instead.
                 if (m_MQTTClient != null && m_MQTTClient._client.IsConnected)
                 {
+                    m_MQTTClient._client.UseDisconnectedHandler((Func<MQTTnet.Client.MqttClientDisconnectedEventArgs, Task>)null);
                     await m_MQTTClient.DisConnect();
                 }
 
                 m_MQTTClient = new MQTTClient(model);
               
-                // Any failure here, including the connect, is caught and only logged; the host is
-                // not notified through SendNetError.
+                // Any failure here, including the connect, is caught, logged and reported to the
+                // host through SendNetError.
                 await m_MQTTClient.SetClient();
 
 
@@ -317,6 +324,7 @@ namespace TELNERIO.MQTT.Logic
             catch (System.Exception e)
             {
                 LogHelper.WriteLog($"MQTT 建立连接时发生未知异常:{e.Message}", LogType.ERROR);
+                MQTTActions.SendNetError(-1, e.Message);
             }
         }
 
