@@ -64,11 +64,11 @@ namespace TELNERIO.MQTT.Logic
 
 
             //先读取OpenId是否存在
-            var tempOpendId = OpenIdHelper.GetOpenId();
+            var tempOpenId = OpenIdHelper.GetOpenId();
 
             // With no stored identifier for the logged-in phone, the device registers first;
             // otherwise it only fetches broker details.
-            bool isRegister = string.IsNullOrEmpty(tempOpendId);
+            bool isRegister = string.IsNullOrEmpty(tempOpenId);
             //如果没有，则判断是否包含注册的相关参数，
             if (isRegister)
             {
@@ -82,8 +82,8 @@ namespace TELNERIO.MQTT.Logic
                     //制造唯一guid
                     reg.sn = Guid.NewGuid().ToString();
                     var utf8 = new System.Text.UTF8Encoding();
-                    byte[] buffer1 = utf8.GetBytes($"{ComputerSignHelper.GetOSName()} {ComputerSignHelper.GetOSVersion()}");
-                    var osname = utf8.GetString(buffer1);
+                    byte[] buffer = utf8.GetBytes($"{ComputerSignHelper.GetOSName()} {ComputerSignHelper.GetOSVersion()}");
+                    var osname = utf8.GetString(buffer);
                     reg.os = osname;
                     reg.appVersion = regData.appVersion;
                     reg.sdkVersion = string.Empty;
@@ -93,11 +93,11 @@ namespace TELNERIO.MQTT.Logic
                     // The signed text lists parameters in alphabetical order; the same string,
                     // with sign appended, is sent as the query, so the order must match on both
                     // ends.
-                    string signText1 = $"appId={reg.appId}&appVersion={reg.appVersion}&net={reg.net}&os={reg.os}&phone={reg.phone}&sdkVersion={reg.sdkVersion}&sn={reg.sn}&timestamp={reg.timestamp}";
-                    reg.sign = TELNERIO.Domain.Helpers.HmacSHAHelper.HMACSHA1TextToString(signText1, NetConfig.appsecret);
-                    signText1 = $"{signText1}&sign={reg.sign}";
+                    string signText = $"appId={reg.appId}&appVersion={reg.appVersion}&net={reg.net}&os={reg.os}&phone={reg.phone}&sdkVersion={reg.sdkVersion}&sn={reg.sn}&timestamp={reg.timestamp}";
+                    reg.sign = TELNERIO.Domain.Helpers.HmacSHAHelper.HMACSHA1TextToString(signText, NetConfig.appsecret);
+                    signText = $"{signText}&sign={reg.sign}";
 
-                    HttpMgr.SendGetNormal(NetData.MQTT_Register._ID, NetData.MQTT_Register._URL, signText1);
+                    HttpMgr.SendGetNormal(NetData.MQTT_Register._ID, NetData.MQTT_Register._URL, signText);
                     return errMsg;
                 }
                 else
@@ -121,12 +121,12 @@ namespace TELNERIO.MQTT.Logic
                     MQTTActions.SendNetError(0, "客户端注册时没有获取到关键信息");
                     return "客户端注册时没有获取到关键信息";
                 }
-                string signTextAgain = $"appId={regData.appId}&net={0.ToString()}&openId={tempOpendId}&timestamp={DateTimeHelper.GetMillitSecTimeStamp()}";
+                string signTextAgain = $"appId={regData.appId}&net={0.ToString()}&openId={tempOpenId}&timestamp={DateTimeHelper.GetMillitSecTimeStamp()}";
                 var signTextAgainSign = HmacSHAHelper.HMACSHA1TextToString(signTextAgain, NetConfig.appsecret);
                 signTextAgain = $"{signTextAgain}&sign={signTextAgainSign}";
-                // Set before the request so that MQTTConnet uses it as the client id when the
+                // Set before the request so that MQTTConnect uses it as the client id when the
                 // reply arrives.
-                m_openId = tempOpendId;
+                m_openId = tempOpenId;
                 HttpMgr.SendPostNormal(NetData.MQTT_GetServer._ID, NetData.MQTT_GetServer._URL, signTextAgain);
                 return errMsg;
             }
@@ -173,7 +173,7 @@ namespace TELNERIO.MQTT.Logic
                 HttpMgr.SendPost(NetData.MQTT_PushRegisterConfig._ID, NetData.MQTT_PushRegisterConfig._URL, dic);
                 m_openId = openId;
                 // Not awaited; the loop below polls IsConnected in its place.
-                Task connect = MQTTConnet(_tempData.v4server);
+                Task connect = MQTTConnect(_tempData.v4server);
                
                 // The loop ends on connection, when the connect has failed, or when a newer
                 // callback takes over.
@@ -245,7 +245,7 @@ namespace TELNERIO.MQTT.Logic
                 }
 
                 // Uses m_openId, which Subscribe set before sending the request, as the client id.
-                Task connect = MQTTConnet(_tempData.v4server);
+                Task connect = MQTTConnect(_tempData.v4server);
 
 
 
@@ -290,7 +290,7 @@ namespace TELNERIO.MQTT.Logic
 
 
 
-        private async Task MQTTConnet(V4Server v4Server)
+        private async Task MQTTConnect(V4Server v4Server)
         {
             try
             {
