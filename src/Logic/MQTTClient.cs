@@ -23,7 +23,7 @@ namespace TELNERIO.MQTT.Logic
         /// </summary>
         public MQTTClient(MQTTConnectModel model)
         {
-            var tempOptions = new MqttClientOptionsBuilder()
+            _options = new MqttClientOptionsBuilder()
                 .WithTcpServer(model.Url, Convert.ToInt32(model.Port))
                 .WithCredentials(model.Username, model.Password)
                 .WithClientId(model.ClientId)
@@ -31,8 +31,6 @@ namespace TELNERIO.MQTT.Logic
                 .WithKeepAlivePeriod(model.KeepAlivePeriod)
                 .WithCommunicationTimeout(model.CommunicationTimeout)
                 .Build();
-
-            _options = tempOptions;
         }
 
         public async Task SetClient()
@@ -91,7 +89,7 @@ namespace TELNERIO.MQTT.Logic
             _client.UseApplicationMessageReceivedHandler(e =>
             {
                 // 可以接收来自任意订阅消息
-                MQTTActions.GetSubscribe($"收到来自客户端{e.ClientId}，主题为{e.ApplicationMessage.Topic}的消息：{Encoding.UTF8.GetString(e.ApplicationMessage.Payload)} ,QoS:{e.ApplicationMessage.QualityOfServiceLevel.ToString()} ,Retain:{e.ApplicationMessage.Retain.ToString()}");
+                MQTTActions.GetSubscribe($"收到来自客户端{e.ClientId}，主题为{e.ApplicationMessage.Topic}的消息：{Encoding.UTF8.GetString(e.ApplicationMessage.Payload)} ,QoS:{e.ApplicationMessage.QualityOfServiceLevel} ,Retain:{e.ApplicationMessage.Retain}");
             });
 
             // 连接成功之后的操作
@@ -190,7 +188,7 @@ namespace TELNERIO.MQTT.Logic
             switch (qos)
             {
                 case MqttQualityOfServiceLevel.AtLeastOnce:
-                    msg = new MQTTnet.MqttApplicationMessageBuilder()
+                    msg = new MqttApplicationMessageBuilder()
                         .WithTopic(topicName)
                         .WithPayload(context)
                         .WithAtLeastOnceQoS()
@@ -198,7 +196,7 @@ namespace TELNERIO.MQTT.Logic
                         .Build();
                     break;
                 case MqttQualityOfServiceLevel.AtMostOnce:
-                    msg = new MQTTnet.MqttApplicationMessageBuilder()
+                    msg = new MqttApplicationMessageBuilder()
                    .WithTopic(topicName)
                    .WithPayload(context)
                    .WithAtMostOnceQoS()
@@ -206,7 +204,7 @@ namespace TELNERIO.MQTT.Logic
                    .Build();
                     break;
                 case MqttQualityOfServiceLevel.ExactlyOnce:
-                    msg = new MQTTnet.MqttApplicationMessageBuilder()
+                    msg = new MqttApplicationMessageBuilder()
                 .WithTopic(topicName)
                 .WithPayload(context)
                 .WithExactlyOnceQoS()

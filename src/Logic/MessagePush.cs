@@ -94,7 +94,7 @@ namespace TELNERIO.MQTT.Logic
                     // with sign appended, is sent as the query, so the order must match on both
                     // ends.
                     string signText = $"appId={reg.appId}&appVersion={reg.appVersion}&net={reg.net}&os={reg.os}&phone={reg.phone}&sdkVersion={reg.sdkVersion}&sn={reg.sn}&timestamp={reg.timestamp}";
-                    reg.sign = TELNERIO.Domain.Helpers.HmacSHAHelper.HMACSHA1TextToString(signText, NetConfig.appsecret);
+                    reg.sign = HmacSHAHelper.HMACSHA1TextToString(signText, NetConfig.appsecret);
                     signText = $"{signText}&sign={reg.sign}";
 
                     HttpMgr.SendGetNormal(NetData.MQTT_Register._ID, NetData.MQTT_Register._URL, signText);
@@ -121,7 +121,7 @@ namespace TELNERIO.MQTT.Logic
                     MQTTActions.SendNetError(0, "客户端注册时没有获取到关键信息");
                     return "客户端注册时没有获取到关键信息";
                 }
-                string signTextAgain = $"appId={regData.appId}&net={0.ToString()}&openId={tempOpenId}&timestamp={DateTimeHelper.GetMillitSecTimeStamp()}";
+                string signTextAgain = $"appId={regData.appId}&net=0&openId={tempOpenId}&timestamp={DateTimeHelper.GetMillitSecTimeStamp()}";
                 var signTextAgainSign = HmacSHAHelper.HMACSHA1TextToString(signTextAgain, NetConfig.appsecret);
                 signTextAgain = $"{signTextAgain}&sign={signTextAgainSign}";
                 // Set before the request so that MQTTConnect uses it as the client id when the
@@ -302,7 +302,7 @@ namespace TELNERIO.MQTT.Logic
                 LogHelper.WriteLog("MQTT openId:" + m_openId, LogType.INFO);
                 // The broker password arrives encrypted and is decrypted with the configured MQTT
                 // key.
-                var password = XXTeaHelper.Decrypt(v4Server.password, TELNERIO.Domain.Net.NetConfig.mqttDecryptAppsecret);
+                var password = XXTeaHelper.Decrypt(v4Server.password, NetConfig.mqttDecryptAppsecret);
                 model.Password = password;
                 // Any previous connection is closed before the client is replaced, so two clients
                 // never hold the same client id; its disconnect is not told to the host, which
@@ -321,7 +321,7 @@ namespace TELNERIO.MQTT.Logic
 
 
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 LogHelper.WriteLog($"MQTT 建立连接时发生未知异常:{e.Message}", LogType.ERROR);
                 MQTTActions.SendNetError(-1, e.Message);
