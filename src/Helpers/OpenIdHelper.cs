@@ -24,7 +24,7 @@ namespace TELNERIO.MQTT.Helpers
                 {
                     return string.Empty;
                 }
-                 IniHelper ini = new IniHelper($"{AppDomain.CurrentDomain.BaseDirectory}{"IniConfig\\"}{"OpenId"}.ini");
+                 IniHelper ini = new IniHelper($"{AppDomain.CurrentDomain.BaseDirectory}IniConfig\\OpenId.ini");
                 string openIdModelString=ini.IniReadValue("OpenIdInfo", "user");
                 List<OpenIdModel> ListOpenIdModel = null;
                 if (!string.IsNullOrWhiteSpace(openIdModelString))
@@ -52,13 +52,13 @@ namespace TELNERIO.MQTT.Helpers
         {
             try
 			{
-				string path = $"{ AppDomain.CurrentDomain.BaseDirectory}{ "IniConfig"}";
+				string path = $"{AppDomain.CurrentDomain.BaseDirectory}IniConfig";
 				if (!Directory.Exists(path))
 				{
 					Directory.CreateDirectory(path);
 				
 				}
-				IniHelper ini = new IniHelper($"{path}{"\\OpenId"}.ini");
+				IniHelper ini = new IniHelper($"{path}\\OpenId.ini");
 
 				// A missing or unreadable entry falls back to a new list because of the null check
 				// below.
